@@ -41,7 +41,8 @@ namespace ShadowStart
 					{
 						System.Diagnostics.Process proc;
 						proc = System.Diagnostics.Process.GetProcessById(pid);
-						proc.WaitForExit(60000);
+						for(int i=0; i<600 && proc.HasExited==false; i++)
+							System.Threading.Thread.Sleep(100);
 					}
 					catch(ArgumentException)
 					{
@@ -92,7 +93,7 @@ namespace ShadowStart
 					AppDomainSetup domainSetup = new AppDomainSetup();
 					domainSetup.ShadowCopyFiles = "true";
 					string dir;
-					dir = Path.GetDirectoryName(appfilename)+@"\";
+					dir = Path.GetDirectoryName(appfilename)+Path.DirectorySeparatorChar;
 					domainSetup.ApplicationBase = dir;
 					AppDomain domain = AppDomain.CreateDomain("ShadowStart", null, domainSetup);
 					domain.ExecuteAssembly(appfilename);
