@@ -11,11 +11,12 @@ pass=0; fail=0
 check() { if [ $? = 0 ]; then pass=$((pass+1)); echo "ok: $1"; else fail=$((fail+1)); echo "FAILED: $1"; fi; }
 # waits for the sample application's output
 ran() { for i in $(seq 75); do [ -s out ] && return; sleep 0.2; done; return 1; }
-# starts ShadowStart with the given arguments and waits for a window named $1
-box() { name=$1; shift; mono $SS "$@" & p=$!; timeout 20 xdotool search --sync --onlyvisible --name "$name" >/dev/null; r=$?; kill $p; wait $p; return $r; }
+# starts ShadowStart with the given arguments, waits for a window named $1; e=0 when the error box shows
+box() { name=$1; shift; mono $SS "$@" & p=$!; timeout 20 xdotool search --sync --onlyvisible --name "$name" >/dev/null; r=$?
+	xdotool search --onlyvisible --name "Shadow Start" >/dev/null; e=$?; kill $p; wait $p; return $r; }
 
-box OK && ! xdotool search --onlyvisible --name "Shadow Start"; check "usage box"
-box OK $T/Nope.exe && ! pgrep -f ShadowStartTemp; check "not-found message"
+box OK && [ $e = 1 ]; check "usage box"
+box OK $T/Nope.exe && [ $e = 1 ] && ! pgrep -f ShadowStartTemp; check "not-found message"
 box "Shadow Start" -nodelay -waitexit; check "error box"
 rm -f out; timeout 20 mono $SS -nocopy -nodelay -noshadow $T/App.exe && ran && [ "$(cat out)" = $T/Lib.dll ]; check "-noshadow start"
 rm -f out; sleep 3 & s=$!
