@@ -1,7 +1,7 @@
 #!/bin/bash
 # starts ShadowStart as a user would, one test a job; run under xvfb-run
-cd "$(dirname "$0")/.." && dotnet build src/FormEncodingFinal -nologo -v q || exit 1
-SS=$PWD/src/FormEncodingFinal/bin/Debug/net48/ShadowStart.exe
+cd "$(dirname "$0")/.." && dotnet build src/ShadowStart -nologo -v q || exit 1
+SS=$PWD/src/ShadowStart/bin/Debug/net48/ShadowStart.exe
 T=$(mktemp -d) && cd $T || exit 1
 # sample application: writes where its own Lib.dll was loaded from
 echo 'public class Lib { public static string Where() { return typeof(Lib).Assembly.Location; } }' > Lib.cs
