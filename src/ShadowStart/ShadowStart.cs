@@ -24,19 +24,19 @@ namespace ShadowStart
 					return;
 				}
 				
-				List<string> cmdl2 = new List<string>(cmdl);
+				List<string> cmdlist = new List<string>(cmdl);
 				
 				
 				// delay some seconds to give the old process chance to do his job and quit
-				if(cmdl2.Contains("-nodelay")==false)
+				if(cmdlist.Contains("-nodelay")==false)
 					System.Threading.Thread.Sleep(2000);
 				
 				// wait a process exit
 				int pos;
-				pos = cmdl2.IndexOf("-waitexit");
+				pos = cmdlist.IndexOf("-waitexit");
 				if(pos!=-1)
 				{
-					int pid = Int32.Parse(cmdl2[pos+1]);
+					int pid = Int32.Parse(cmdlist[pos+1]);
 					try
 					{
 						System.Diagnostics.Process proc;
@@ -66,7 +66,7 @@ namespace ShadowStart
 				appfilename = System.IO.Path.GetFullPath(appfilename);
 				
 				// copy the ShadowStart executable to the temp folder and restart from there, unless -nocopy is given
-				if(cmdl2.Contains("-nocopy")==false)
+				if(cmdlist.Contains("-nocopy")==false)
 				{
 					// file path
 					string ownpath_temp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ShadowStartTemp.exe");
@@ -79,7 +79,7 @@ namespace ShadowStart
 					
 					string arg;
 					arg = String.Format("-nocopy -nodelay -waitexit {0} \"{1}\"", System.Diagnostics.Process.GetCurrentProcess().Id, appfilename);
-					if(cmdl2.Contains("-noshadow")==true)
+					if(cmdlist.Contains("-noshadow")==true)
 						arg = "-noshadow "+arg;
 					
 					System.Diagnostics.Process.Start(ownpath_temp, arg);
@@ -88,7 +88,7 @@ namespace ShadowStart
 				}
 				
 				// start the application in a new domain in Shadow Copy mode
-				if(cmdl2.Contains("-noshadow")==false)
+				if(cmdlist.Contains("-noshadow")==false)
 				{
 					AppDomainSetup domainSetup = new AppDomainSetup();
 					domainSetup.ShadowCopyFiles = "true";
