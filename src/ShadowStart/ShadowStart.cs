@@ -92,9 +92,7 @@ namespace ShadowStart
 				{
 					AppDomainSetup domainSetup = new AppDomainSetup();
 					domainSetup.ShadowCopyFiles = "true";
-					string dir;
-					dir = Path.GetDirectoryName(appfilename)+Path.DirectorySeparatorChar;
-					domainSetup.ApplicationBase = dir;
+					domainSetup.ApplicationBase = Path.GetDirectoryName(appfilename)+Path.DirectorySeparatorChar;
 					AppDomain domain = AppDomain.CreateDomain("ShadowStart", null, domainSetup);
 					domain.ExecuteAssembly(appfilename);
 				}
